@@ -83,7 +83,7 @@ namespace PingPong
         /// Shows a box with one button per option. Choosing a button runs that option's Callback,
         /// and dismissing the box runs cancel.
         /// </summary>
-        public static void Show(MessageBoxIcon type, string message, List<MessagingOption> options, Callback cancel)
+        public static void Show(MessageBoxIcon type, string message, List<MessagingOption> options, Callback cancel = null)
         {
             try
             {

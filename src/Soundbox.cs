@@ -79,7 +79,7 @@ namespace PingPong
         /// Fire-and-forget playback. Nothing plays while Enabled is false, which is the starting
         /// value.
         /// </summary>
-        public static void Play(string name, float volume, float pitch, float pan)
+        public static void Play(string name, float volume, float pitch, float pan = 0f)
         {
             if (enabled)
             {
