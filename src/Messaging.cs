@@ -116,7 +116,9 @@ namespace PingPong
                         // Display message box
                         switch (type)
                         {
+                            // Unknown, the icon of the trial's purchase prompts, is titled as None.
                             case MessageBoxIcon.None:
+                            case MessageBoxIcon.Unknown:
                                 Guide.BeginShowMessageBox("Information", message, strings, 0, type, MultiSelected, null);
                                 break;
                             case MessageBoxIcon.Warning:

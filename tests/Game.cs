@@ -9,6 +9,8 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Audio;
+using Microsoft.Xna.Framework.GamerServices;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 using Xunit.Abstractions;
@@ -47,6 +49,9 @@ namespace PingPong.Tests
             Directory.CreateDirectory(Path.GetDirectoryName(Config));
             using (Stream stream = File.Create(Config))
                 new XmlSerializer(typeof(Gamedata)).Serialize(stream, new Gamedata(2, 1, 1, 1, true, true, true, true, true));
+
+            // Message boxes print on standard output.
+            Console.SetOut(Game.Output);
 
             // Start the program the way it starts.
             thread = new Thread(() => PP.Main(new string[0])) { IsBackground = true };
@@ -87,6 +92,47 @@ namespace PingPong.Tests
         public static T Field<T>(Type type, string name)
         {
             return (T)type.GetField(name, BindingFlags.NonPublic | BindingFlags.Static).GetValue(null);
+        }
+
+        /// <summary>
+        /// Standard output, where message boxes print.
+        /// </summary>
+        public static readonly StringWriter Output = new StringWriter();
+
+        /// <summary>
+        /// What was printed since the last answer.
+        /// </summary>
+        public static string Printed
+        {
+            get { lock (Console.Out) return Output.ToString(); }
+        }
+
+        /// <summary>
+        /// Gives the next message boxes these answers, one a line, and forgets what was printed.
+        /// </summary>
+        public static void Answer(string lines)
+        {
+            lock (Console.Out) Output.GetStringBuilder().Clear();
+            Console.SetIn(new StringReader(lines));
+        }
+
+        /// <summary>
+        /// Waits until the text was printed and the box is closed again.
+        /// </summary>
+        public static void WaitForBox(string text)
+        {
+            WaitUntil(() => Printed.Contains(text) && !Guide.IsVisible);
+        }
+
+        /// <summary>
+        /// True while a fire-and-forget play of the named effect is going on.
+        /// </summary>
+        public static bool Playing(string name)
+        {
+            SoundEffect effect = Field<Dictionary<string, SoundEffect>>(typeof(Soundbox), "sounds")[name];
+            Type pool = typeof(SoundEffect).Assembly.GetType("Microsoft.Xna.Framework.Audio.SoundEffectInstancePool");
+            lock (Field<object>(pool, "_locker"))
+                return Field<List<SoundEffectInstance>>(pool, "_playingInstances").Any(i => typeof(SoundEffectInstance).GetField("_effect", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(i) == effect);
         }
 
         public static MenuState MenuState { get { return Field<MenuState>(typeof(Menu), "state"); } }
@@ -152,6 +198,15 @@ namespace PingPong.Tests
             Thread.Sleep(100);
             Hold(button, false);
             Thread.Sleep(50);
+        }
+
+        /// <summary>
+        /// Moves the highlight down to the entry and chooses it.
+        /// </summary>
+        public static void Choose(int entry)
+        {
+            while (Game.Selection != entry) Press(Button.DPadDown);
+            Press(Button.A);
         }
 
         public static void Hold(Button button, bool down)
