@@ -135,6 +135,14 @@ namespace PingPong.Tests
                 return Field<List<SoundEffectInstance>>(pool, "_playingInstances").Any(i => typeof(SoundEffectInstance).GetField("_effect", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(i) == effect);
         }
 
+        /// <summary>
+        /// A private field of an object of the program.
+        /// </summary>
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+        }
+
         public static MenuState MenuState { get { return Field<MenuState>(typeof(Menu), "state"); } }
         public static string[] Texts { get { return Field<string[]>(typeof(Menu), "texts"); } }
         public static int Selection { get { return Field<int>(typeof(Menu), "cselection"); } }
