@@ -60,6 +60,11 @@ namespace PingPong.Tests
             Pad.Attach();
         }
 
+        public bool Running
+        {
+            get { return thread.IsAlive; }
+        }
+
         public void Dispose()
         {
             // End the game unless a test ended it.
@@ -223,11 +228,12 @@ namespace PingPong.Tests
         }
 
         /// <summary>
-        /// Sets an axis, from -1 to 1 (SDL's Y grows downwards; triggers 0 to 1).
+        /// Sets a stick's axis, from -1 to 1 (SDL's Y grows downwards), or a trigger, from 0 to 1
+        /// (the whole range of the joystick's axis).
         /// </summary>
         public static void Set(Axis axis, float value)
         {
-            setaxis(joystick, (int)axis, (short)(value * 32767));
+            setaxis(joystick, (int)axis, (short)(axis >= Axis.TriggerLeft ? value * 65535 - 32768 : value * 32767));
         }
     }
 }

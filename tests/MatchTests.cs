@@ -11,14 +11,14 @@ namespace PingPong.Tests
     public partial class GameTests
     {
         /// <summary>
-        /// START GAME, 7 - POINT MODE.
+        /// START GAME, then a mode: 7, 11 or 21 - POINT MODE.
         /// </summary>
-        private static void StartMatch()
+        private static void StartMatch(int mode = 0)
         {
-            Game.WaitUntil(() => Game.Shows(MenuState.Main, trialmain));
+            Game.WaitUntil(() => PP.GameState == GameState.Menu && Game.MenuState == MenuState.Main);
             Pad.Choose(0);
             Game.WaitUntil(() => Game.MenuState == MenuState.Mode);
-            Pad.Choose(0);
+            Pad.Choose(mode);
             Game.WaitUntil(() => PP.GameState == GameState.Playing);
         }
 
@@ -30,7 +30,7 @@ namespace PingPong.Tests
             Pad.Press(Button.Back);
             Game.WaitUntil(() => Game.MenuState == MenuState.Game);
             Pad.Choose(Game.Texts.Length - 1);
-            Game.WaitUntil(() => Game.Shows(MenuState.Main, trialmain));
+            Game.WaitUntil(() => Game.MenuState == MenuState.Main);
         }
 
         /// <summary>

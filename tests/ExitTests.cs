@@ -1,0 +1,35 @@
+using System.IO;
+using Xunit;
+using PP = PingPong.PingPong;
+
+namespace PingPong.Tests
+{
+    /// <summary>
+    /// Ends the program, so it runs last.
+    /// </summary>
+    public partial class GameTests
+    {
+        private readonly GameFixture fixture;
+
+        public GameTests(GameFixture fixture)
+        {
+            this.fixture = fixture;
+        }
+
+        #region Exit
+        [Fact]
+        public void TrialExitOffersThePurchaseAndItsNoSavesTheSettingsAndEnds()
+        {
+            Game.WaitUntil(() => Game.Shows(MenuState.Main, trialmain));
+            File.Delete(GameFixture.Config);
+            Game.Answer("2\n");
+            Pad.Choose(4);
+            Game.WaitUntil(() => !fixture.Running);
+            Assert.Contains("Would you like to unlock these features", Game.Printed);
+            Assert.Contains("1. Yes. Unlock the full game.", Game.Printed);
+            Assert.Contains("2. No. Exit the demo game.", Game.Printed);
+            Assert.Equal((int)PP.Speed, Stored().speed);
+        }
+        #endregion
+    }
+}
