@@ -91,10 +91,7 @@ namespace PingPong.Tests
         [Fact]
         public void TheComputerFiresAtRandomAndItsMeterFloorsAtZero()
         {
-            StartMatch();
-            PP.HasStarted = true;
-            Ball ball = PP.Balls[0];
-            Game.WaitUntil(() => ball.Enabled);
+            Ball ball = ServeComputerMatch();
             Slider top = PP.GetSlider(SliderType.Top);
             PP.SetSliderDifficulty(Level.Impossible);
             FieldOf(top, "ppower").SetValue(top, 2f);
@@ -130,10 +127,7 @@ namespace PingPong.Tests
         [Fact]
         public void TheBallSpeedIsClampedBetweenItsLimits()
         {
-            StartMatch();
-            PP.HasStarted = true;
-            Ball ball = PP.Balls[0];
-            Game.WaitUntil(() => ball.Enabled);
+            Ball ball = ServeComputerMatch();
             ball.Velocity = 10f;
             Game.WaitUntil(() => ball.Velocity == 3.35f);
             ball.Velocity = 0.5f;

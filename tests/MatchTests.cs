@@ -23,6 +23,18 @@ namespace PingPong.Tests
         }
 
         /// <summary>
+        /// A match of four computer sliders, started through the game's public setter, once its
+        /// ball is served.
+        /// </summary>
+        private static Ball ServeComputerMatch()
+        {
+            StartMatch();
+            PP.HasStarted = true;
+            Game.WaitUntil(() => PP.Balls[0].Enabled);
+            return PP.Balls[0];
+        }
+
+        /// <summary>
         /// Back, then the pause menu's last entry, MAIN MENU.
         /// </summary>
         private static void LeaveMatch()
@@ -61,10 +73,7 @@ namespace PingPong.Tests
         [Fact]
         public void ComputerSlidersFollowTheBallWhichBouncesAndScoresForTheLastSliderThatHitIt()
         {
-            StartMatch();
-            PP.HasStarted = true;
-            Ball ball = PP.Balls[0];
-            Game.WaitUntil(() => ball.Enabled);
+            Ball ball = ServeComputerMatch();
             Slider bottom = PP.GetSlider(SliderType.Bottom), top = PP.GetSlider(SliderType.Top);
 
             // The bottom slider follows a ball left of the field's middle to its left end.
@@ -203,10 +212,7 @@ namespace PingPong.Tests
         [Fact]
         public void ASliderReachingTheGoalWinsAndTheEndMenuRestartsOrGoesToTheMainMenu()
         {
-            StartMatch();
-            PP.HasStarted = true;
-            Ball ball = PP.Balls[0];
-            Game.WaitUntil(() => ball.Enabled);
+            Ball ball = ServeComputerMatch();
             Slider top = PP.GetSlider(SliderType.Top);
             for (int i = 0; i < 6; i++) top.AddPoint();
 
