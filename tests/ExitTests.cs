@@ -21,6 +21,14 @@ namespace PingPong.Tests
         public void TrialExitOffersThePurchaseAndItsNoSavesTheSettingsAndEnds()
         {
             Game.WaitUntil(() => Game.Shows(MenuState.Main, trialmain));
+
+            // Yes runs the purchase: with nobody signed in, the sign-in prompt.
+            Game.Answer("1\n2\n");
+            Pad.Choose(4);
+            Game.WaitForBox("Your controller does not have a profile signed-in");
+            Assert.True(fixture.Running);
+
+            // No saves the settings and ends the program.
             File.Delete(GameFixture.Config);
             Game.Answer("2\n");
             Pad.Choose(4);
