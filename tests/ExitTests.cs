@@ -9,13 +9,6 @@ namespace PingPong.Tests
     /// </summary>
     public partial class GameTests
     {
-        private readonly GameFixture fixture;
-
-        public GameTests(GameFixture fixture)
-        {
-            this.fixture = fixture;
-        }
-
         #region Exit
         [Fact]
         public void TrialExitOffersThePurchaseAndItsNoSavesTheSettingsAndEnds()

@@ -10,6 +10,20 @@ namespace PingPong.Tests
     /// </summary>
     public partial class GameTests : IClassFixture<GameFixture>
     {
+        private readonly GameFixture fixture;
+
+        public GameTests(GameFixture fixture)
+        {
+            this.fixture = fixture;
+            // A test that failed may have left the game elsewhere: the next starts from the main menu.
+            if (fixture.Running && (PP.GameState != GameState.Menu || Game.MenuState != MenuState.Main))
+            {
+                PP.SetComputerSliderForAll();
+                PP.Honoring = false;
+                Menu.ShowMainMenu();
+            }
+        }
+
         #region Start
         [Fact]
         public void StartShowsTheTrialMainMenuWithTheStoredSettings()
