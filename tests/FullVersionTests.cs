@@ -50,10 +50,7 @@ namespace PingPong.Tests
         [Fact]
         public void TriggersDrainTheMetersAndPowerballsSpeedUpAndBreakballsSlowDownTheBall()
         {
-            StartMatch();
-            Slider bottom = PP.GetSlider(SliderType.Bottom);
-            Pad.Press(Button.A);
-            Game.WaitUntil(() => !bottom.IsComputer);
+            Slider bottom = JoinMatch();
             Pad.Press(Button.Start);
             Ball ball = PP.Balls[0];
             Game.WaitUntil(() => ball.Enabled);
@@ -148,8 +145,7 @@ namespace PingPong.Tests
             Game.WaitUntil(() => PP.Multiballs);
             Pad.Press(Button.B);
 
-            StartMatch();
-            Pad.Press(Button.A);
+            JoinMatch();
             Pad.Press(Button.Start);
             Game.WaitUntil(() => PP.Balls.Count(b => b.Enabled) >= 2, 90);
 

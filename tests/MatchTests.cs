@@ -23,6 +23,18 @@ namespace PingPong.Tests
         }
 
         /// <summary>
+        /// A match that the pad joined with A, on the bottom slider.
+        /// </summary>
+        private static Slider JoinMatch()
+        {
+            StartMatch();
+            Slider bottom = PP.GetSlider(SliderType.Bottom);
+            Pad.Press(Button.A);
+            Game.WaitUntil(() => !bottom.IsComputer);
+            return bottom;
+        }
+
+        /// <summary>
         /// A match of four computer sliders, started through the game's public setter, once its
         /// ball is served.
         /// </summary>
@@ -122,10 +134,7 @@ namespace PingPong.Tests
         [Fact]
         public void TheLeftStickMovesAHumanSliderWithinTheFieldAndAReturnVibrates()
         {
-            StartMatch();
-            Slider bottom = PP.GetSlider(SliderType.Bottom);
-            Pad.Press(Button.A);
-            Game.WaitUntil(() => !bottom.IsComputer);
+            Slider bottom = JoinMatch();
 
             // The stick moves the slider to either end of its border and no further.
             Pad.Set(Axis.LeftX, 1f);
@@ -150,10 +159,7 @@ namespace PingPong.Tests
         [Fact]
         public void PauseMenuContinuesRestartsLeavesOffersThePurchaseAndGoesToTheMainMenu()
         {
-            StartMatch();
-            Slider bottom = PP.GetSlider(SliderType.Bottom);
-            Pad.Press(Button.A);
-            Game.WaitUntil(() => !bottom.IsComputer);
+            Slider bottom = JoinMatch();
 
             // Back pauses, B resumes; so does CONTINUE.
             Pad.Press(Button.Back);
