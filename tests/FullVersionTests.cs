@@ -91,12 +91,11 @@ namespace PingPong.Tests
             Ball ball = ServeComputerMatch();
             Slider top = PP.GetSlider(SliderType.Top);
             PP.SetSliderDifficulty(Level.Impossible);
-            FieldOf(top, "ppower").SetValue(top, 2f);
 
             // Until it fires, each return adds one; a shot of 3 to 5 leaves 0, and the return 1.
             for (int i = 0; i < 200 && Game.Field<float>(top, "ppower") > 1; i++)
             {
-                FieldOf(top, "ppower").SetValue(top, 2f);
+                Game.FieldOf(top, "ppower").SetValue(top, 2f);
                 Put(ball, top.Position + new Vector2(0, 60), new Vector2(0, -1));
                 Game.WaitUntil(() => ball.LastSliderID == top.ID && ball.Direction.Y > 0);
                 ball.LastSliderID = -1;
@@ -106,16 +105,11 @@ namespace PingPong.Tests
             LeaveMatch();
         }
 
-        private static System.Reflection.FieldInfo FieldOf(object owner, string name)
-        {
-            return owner.GetType().GetField(name, System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance);
-        }
-
         [Fact]
         public void ReloadingCapsTheMetersAt15()
         {
             Slider slider = PP.GetSlider(SliderType.Left);
-            FieldOf(slider, "ppower").SetValue(slider, 14.5f);
+            Game.FieldOf(slider, "ppower").SetValue(slider, 14.5f);
             slider.ReloadPower();
             Assert.Equal(15f, Game.Field<float>(slider, "ppower"));
             Assert.Equal(15f, Game.Field<float>(slider, "pbreak"));

@@ -145,7 +145,12 @@ namespace PingPong.Tests
         /// </summary>
         public static T Field<T>(object owner, string name)
         {
-            return (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(owner);
+            return (T)FieldOf(owner, name).GetValue(owner);
+        }
+
+        public static FieldInfo FieldOf(object owner, string name)
+        {
+            return owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance);
         }
 
         public static MenuState MenuState { get { return Field<MenuState>(typeof(Menu), "state"); } }
