@@ -21,10 +21,10 @@ namespace PingPong.Tests
             Game.WaitForBox("Your controller does not have a profile signed-in");
             Assert.True(fixture.Running);
 
-            // No saves the settings and ends the program.
+            // No saves the settings and ends the program, so A is held to the end.
             File.Delete(GameFixture.Config);
             Game.Answer("2\n");
-            Pad.Choose(4);
+            Pad.Hold(Pad.Button.A, true);
             Game.WaitUntil(() => !fixture.Running);
             Assert.Contains("Would you like to unlock these features", Game.Printed);
             Assert.Contains("1. Yes. Unlock the full game.", Game.Printed);

@@ -55,7 +55,9 @@ namespace PingPong.Tests
             Ball ball = PP.Balls[0];
             Game.WaitUntil(() => ball.Enabled);
 
-            // The right trigger drains the power meter; a return with it held fires a powerball.
+            // The right trigger drains the power meter, the ball standing still; a return with it
+            // held fires a powerball.
+            Park(ball);
             Pad.Set(Axis.TriggerRight, 1f);
             Game.WaitUntil(() => Game.Field<float>(bottom, "ppower") < 12);
             Assert.True(Game.Playing("loading"));
@@ -67,6 +69,7 @@ namespace PingPong.Tests
             Assert.True(Game.Playing("powerball"));
 
             // A return refills the meter by one.
+            Park(ball);
             Game.WaitUntil(() => !Game.Field<bool>(bottom, "ispreparing"));
             float power = Game.Field<float>(bottom, "ppower");
             Put(ball, bottom.Position - new Vector2(0, 60), new Vector2(0, 1));
@@ -74,6 +77,7 @@ namespace PingPong.Tests
             Assert.Equal(power + 1, Game.Field<float>(bottom, "ppower"));
 
             // The left trigger fires a breakball.
+            Park(ball);
             Pad.Set(Axis.TriggerLeft, 1f);
             Game.WaitUntil(() => Game.Field<float>(bottom, "pbreak") < 12);
             velocity = ball.Velocity;
@@ -119,6 +123,7 @@ namespace PingPong.Tests
         public void TheBallSpeedIsClampedBetweenItsLimits()
         {
             Ball ball = ServeComputerMatch();
+            Park(ball);
             ball.Velocity = 10f;
             Game.WaitUntil(() => ball.Velocity == 3.35f);
             ball.Velocity = 0.5f;

@@ -180,10 +180,12 @@ namespace PingPong.Tests
         private delegate IntPtr Open(int index);
         private delegate int SetButton(IntPtr joystick, int button, byte value);
         private delegate int SetAxis(IntPtr joystick, int axis, short value);
+        private delegate byte GetButton(IntPtr joystick, int button);
 
         private static IntPtr joystick;
         private static SetButton setbutton;
         private static SetAxis setaxis;
+        private static GetButton getbutton;
 
         /// <summary>
         /// Attaches the controller once SDL's joystick subsystem is up, and waits for MonoGame to see it.
@@ -198,6 +200,7 @@ namespace PingPong.Tests
             joystick = Function<Open>(library, "SDL_JoystickOpen")(index);
             setbutton = Function<SetButton>(library, "SDL_JoystickSetVirtualButton");
             setaxis = Function<SetAxis>(library, "SDL_JoystickSetVirtualAxis");
+            getbutton = Function<GetButton>(library, "SDL_JoystickGetButton");
             Game.WaitUntil(() => GamePad.GetState(PlayerIndex.One).IsConnected);
         }
 
@@ -207,13 +210,15 @@ namespace PingPong.Tests
         }
 
         /// <summary>
-        /// Presses a button once the menu takes input again, holds it a tenth of a second and lets go.
+        /// Presses a button once the menu takes input again, holds it a tenth of a second and until
+        /// the game has read it, and lets go.
         /// </summary>
         public static void Press(Button button)
         {
             Game.WaitUntil(() => !Menu.Locked);
             Hold(button, true);
             Thread.Sleep(100);
+            Read(button);
             Hold(button, false);
             Thread.Sleep(50);
         }
@@ -230,6 +235,17 @@ namespace PingPong.Tests
         public static void Hold(Button button, bool down)
         {
             setbutton(joystick, (int)button, (byte)(down ? 1 : 0));
+        }
+
+        /// <summary>
+        /// Waits until the game has read the held button: SDL's events show it held (a stalled
+        /// frame reads nothing), and a whole update has run since.
+        /// </summary>
+        public static void Read(Button button)
+        {
+            Game.WaitUntil(() => getbutton(joystick, (int)button) == 1);
+            int time = PP.Gametime;
+            Game.WaitUntil(() => PP.Gametime > time + 1);
         }
 
         /// <summary>

@@ -52,7 +52,7 @@ namespace PingPong.Tests
         private static void LeaveMatch()
         {
             Pad.Press(Button.Back);
-            Game.WaitUntil(() => Game.MenuState == MenuState.Game);
+            Game.WaitUntil(() => PP.GameState == GameState.Menu && Game.MenuState == MenuState.Game);
             Pad.Choose(Game.Texts.Length - 1);
             Game.WaitUntil(() => Game.MenuState == MenuState.Main);
         }
@@ -66,6 +66,17 @@ namespace PingPong.Tests
             ball.LastID = -1;
             ball.Position = position;
             ball.Direction = direction;
+        }
+
+        /// <summary>
+        /// Stops the ball in the field's middle at the level's speed, with no slider's return on
+        /// it, so that only the next return changes them.
+        /// </summary>
+        private static void Park(Ball ball)
+        {
+            Put(ball, PP.Playfield.Center.ToVector2(), Vector2.Zero);
+            ball.Speed = PP.Speed;
+            ball.LastSliderID = -1;
         }
 
         #region Start a match
@@ -167,20 +178,20 @@ namespace PingPong.Tests
             Pad.Press(Button.B);
             Game.WaitUntil(() => PP.GameState == GameState.Playing);
             Pad.Press(Button.Back);
-            Game.WaitUntil(() => Game.MenuState == MenuState.Game);
+            Game.WaitUntil(() => PP.GameState == GameState.Menu && Game.MenuState == MenuState.Game);
             Pad.Choose(0);
             Game.WaitUntil(() => PP.GameState == GameState.Playing);
 
             // RESTART clears the points and plays on.
             bottom.AddPoint();
             Pad.Press(Button.Back);
-            Game.WaitUntil(() => Game.MenuState == MenuState.Game);
+            Game.WaitUntil(() => PP.GameState == GameState.Menu && Game.MenuState == MenuState.Game);
             Pad.Choose(1);
             Game.WaitUntil(() => PP.GameState == GameState.Playing && bottom.Lives == 0);
 
             // LEAVE hands the slider to the computer.
             Pad.Press(Button.Back);
-            Game.WaitUntil(() => Game.MenuState == MenuState.Game);
+            Game.WaitUntil(() => PP.GameState == GameState.Menu && Game.MenuState == MenuState.Game);
             Pad.Choose(2);
             Game.WaitUntil(() => PP.GameState == GameState.Playing && bottom.IsComputer);
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
@@ -43,7 +42,7 @@ namespace PingPong.Tests
 
             // Held shorter than the lock, down moves one entry only.
             Pad.Hold(Button.DPadDown, true);
-            Thread.Sleep(150);
+            Pad.Read(Button.DPadDown);
             Pad.Hold(Button.DPadDown, false);
             Assert.Equal(selection + 1, Game.Selection);
             Assert.True(Menu.Locked);
