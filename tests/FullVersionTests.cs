@@ -1,4 +1,3 @@
-using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
 using Xunit;
@@ -146,13 +145,16 @@ namespace PingPong.Tests
 
             JoinMatch();
             Pad.Press(Button.Start);
-            Game.WaitUntil(() => PP.Balls.Count(b => b.Enabled) >= 2, 90);
+
+            // The wave's first ball waits aside, off the serving spot, until the next is served.
+            Ball first = PP.Balls[0], second = PP.Balls[1];
+            Game.WaitUntil(() => first.Enabled, 90);
+            Put(first, new Vector2(800, 400), Vector2.Zero);
+            Game.WaitUntil(() => second.Enabled, 90);
 
             // Two balls head on bounce off each other, once.
-            Ball first = PP.Balls[0], second = PP.Balls[1];
-            Game.WaitUntil(() => first.Enabled && second.Enabled, 90);
-            Put(first, new Vector2(900, 540), new Vector2(1, 0));
-            Put(second, new Vector2(1000, 540), new Vector2(-1, 0));
+            Put(first, new Vector2(800, 400), new Vector2(1, 0));
+            Put(second, new Vector2(900, 400), new Vector2(-1, 0));
             Game.WaitUntil(() => first.LastID == second.ID && second.LastID == first.ID);
             LeaveMatch();
         }

@@ -210,14 +210,13 @@ namespace PingPong.Tests
         }
 
         /// <summary>
-        /// Presses a button once the menu takes input again, holds it a tenth of a second and until
-        /// the game has read it, and lets go.
+        /// Presses a button once the menu takes input again, holds it until the game has read it
+        /// (held longer, a burst of updates after a stalled frame reads it again) and lets go.
         /// </summary>
         public static void Press(Button button)
         {
             Game.WaitUntil(() => !Menu.Locked);
             Hold(button, true);
-            Thread.Sleep(100);
             Read(button);
             Hold(button, false);
             Thread.Sleep(50);
