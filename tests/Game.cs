@@ -57,6 +57,9 @@ namespace PingPong.Tests
             thread = new Thread(() => PP.Main(new string[0])) { IsBackground = true };
             thread.Start();
             Game.WaitUntil(() => PP.Storage != null && PP.Storage.Status == Storage.State.Valid);
+            // After a stalled frame, MonoGame catches up at most 6 updates at 60 a second, fewer than
+            // the menu's lock of 15, so a burst reads a held press once.
+            PP.Game.MaxElapsedTime = TimeSpan.FromMilliseconds(100);
             Pad.Attach();
         }
 
