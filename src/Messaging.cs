@@ -89,15 +89,14 @@ namespace PingPong
             {
                 if (message != null && !message.Equals(""))
                 {
-                    // Stored before the visibility check, so a call made while a box is open still
-                    // replaces the options and cancel action that the open box's callback will
-                    // use.
-                    moptions = options;
-                    mcancel = cancel;
-
                     // Check no other messages are being displayed
                     if (!Guide.IsVisible)
                     {
+                        // Stored only when this box opens, so a call made while a box is open
+                        // leaves the open box's options and cancel action alone.
+                        moptions = options;
+                        mcancel = cancel;
+
                         // Enforce message length limit
                         if (message.Length > 255)
                         {
@@ -149,8 +148,7 @@ namespace PingPong
 
             if (btn != null)
             {
-                // Reads the shared static list, so it gives the options of the most recent Show
-                // call.
+                // Reads the shared static list, which holds the options of the box that was open.
                 if (moptions[btn.Value].Callback != null)
                 {
                     moptions[btn.Value].Callback();

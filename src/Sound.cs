@@ -14,6 +14,7 @@ namespace PingPong
         public SoundState state;
 
         private SoundEffectInstance instance;
+        private SoundEffect effect;
 
         private float distance;
 
@@ -26,6 +27,7 @@ namespace PingPong
             try
             {
                 this.filename = filename;
+                this.effect = effect;
                 instance = effect.CreateInstance();
             }
             catch
@@ -61,6 +63,13 @@ namespace PingPong
                 {
                     if (instance.State == SoundState.Stopped)
                     {
+                        // XNA throws if IsLooped is set after the instance has first played, so a
+                        // sound that is to loop from now on gets a fresh instance of its effect.
+                        if (loop && !instance.IsLooped)
+                        {
+                            instance.Dispose();
+                            instance = effect.CreateInstance();
+                        }
                         instance.Volume = volume;
                         instance.Pitch = pitch;
                         instance.Pan = pan;
@@ -69,8 +78,7 @@ namespace PingPong
                         {
                             if (!instance.IsLooped)
                             {
-                                // XNA throws if IsLooped is set after the instance has first
-                                // played, so the flag is only written when it is false.
+                                // The flag is only written on the fresh instance made above.
                                 instance.IsLooped = true;
                             }
                         }

@@ -43,9 +43,9 @@ namespace PingPong
 
         /// <summary>
         /// These flags are set on the calling thread and cleared by async callbacks; the busy-wait
-        /// loops spin on them.
+        /// loops spin on them, so they are volatile and each loop reads them afresh.
         /// </summary>
-        private bool
+        private volatile bool
             pendent, // Storage device selector currently pendent.
             devbusy, // Storage device is currently busy.
             conbusy; // Storage container is currently busy.

@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Pipes;
 using System.Linq;
 using System.Xml.Serialization;
 using Microsoft.Xna.Framework;
@@ -188,6 +190,20 @@ namespace PingPong.Tests
             Game.WaitUntil(() => chosen != null);
             Assert.Equal("Two", chosen);
             Assert.Contains("[Alert] Which one?", Game.Printed);
+
+            // A second box asked for while one is open leaves the open box its own options.
+            chosen = null;
+            List<MessagingOption> others = new List<MessagingOption>();
+            others.Add(new MessagingOption("Other", () => chosen = "Other"));
+            using (AnonymousPipeServerStream pipe = new AnonymousPipeServerStream(PipeDirection.Out))
+            {
+                Console.SetIn(new StreamReader(new AnonymousPipeClientStream(PipeDirection.In, pipe.ClientSafePipeHandle)));
+                Messaging.Show(MessageBoxIcon.Alert, "Which one?", options);
+                Messaging.Show(MessageBoxIcon.Alert, "Another?", others);
+                pipe.Write(new byte[] { (byte)'1', (byte)'\n' });
+            }
+            Game.WaitUntil(() => chosen != null);
+            Assert.Equal("One", chosen);
         }
 
         [Fact]
