@@ -153,8 +153,10 @@ namespace PingPong.Tests
             Game.WaitUntil(() => second.Enabled, 90);
 
             // Two balls head on bounce off each other, once.
-            Put(first, new Vector2(800, 400), new Vector2(1, 0));
-            Put(second, new Vector2(900, 400), new Vector2(-1, 0));
+            Put(first, new Vector2(800, 400), Vector2.Zero);
+            Put(second, new Vector2(900, 400), Vector2.Zero);
+            first.Direction = new Vector2(1, 0);
+            second.Direction = new Vector2(-1, 0);
             Game.WaitUntil(() => first.LastID == second.ID && second.LastID == first.ID);
             LeaveMatch();
         }

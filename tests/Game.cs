@@ -95,6 +95,15 @@ namespace PingPong.Tests
         }
 
         /// <summary>
+        /// Waits until a whole update has run since the call.
+        /// </summary>
+        public static void Updated()
+        {
+            int time = PP.Gametime;
+            WaitUntil(() => PP.Gametime > time + 1);
+        }
+
+        /// <summary>
         /// A private static field of a class of the program.
         /// </summary>
         public static T Field<T>(Type type, string name)
@@ -246,8 +255,7 @@ namespace PingPong.Tests
         public static void Read(Button button)
         {
             Game.WaitUntil(() => getbutton(joystick, (int)button) == 1);
-            int time = PP.Gametime;
-            Game.WaitUntil(() => PP.Gametime > time + 1);
+            Game.Updated();
         }
 
         /// <summary>

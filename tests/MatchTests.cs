@@ -58,13 +58,20 @@ namespace PingPong.Tests
         }
 
         /// <summary>
-        /// Sends the ball, standing still, to a spot.
+        /// Sends the ball, standing still, to a spot. The game thread moves the ball, and reflects
+        /// it off bounds not yet moved with it, so the spot is written again until a whole update
+        /// kept it.
         /// </summary>
         private static void Put(Ball ball, Vector2 position, Vector2 direction)
         {
-            ball.Direction = Vector2.Zero;
-            ball.LastID = -1;
-            ball.Position = position;
+            do
+            {
+                ball.Direction = Vector2.Zero;
+                ball.LastID = -1;
+                ball.Position = position;
+                Game.Updated();
+            }
+            while (ball.Position != position || ball.Direction != Vector2.Zero);
             ball.Direction = direction;
         }
 
