@@ -47,12 +47,20 @@ namespace PingPong.Tests
         }
 
         /// <summary>
+        /// Back, until the pause menu shows.
+        /// </summary>
+        private static void Pause()
+        {
+            Pad.Press(Button.Back);
+            Game.WaitUntil(() => PP.GameState == GameState.Menu && Game.MenuState == MenuState.Game);
+        }
+
+        /// <summary>
         /// Back, then the pause menu's last entry, MAIN MENU.
         /// </summary>
         private static void LeaveMatch()
         {
-            Pad.Press(Button.Back);
-            Game.WaitUntil(() => PP.GameState == GameState.Menu && Game.MenuState == MenuState.Game);
+            Pause();
             Pad.Choose(Game.Texts.Length - 1);
             Game.WaitUntil(() => Game.MenuState == MenuState.Main);
         }
@@ -184,21 +192,18 @@ namespace PingPong.Tests
             Game.WaitUntil(() => Game.Shows(MenuState.Game, "C O N T I N U E", "R E S T A R T", "L E A V E", "P U R C H A S E", "M A I N   M E N U"));
             Pad.Press(Button.B);
             Game.WaitUntil(() => PP.GameState == GameState.Playing);
-            Pad.Press(Button.Back);
-            Game.WaitUntil(() => PP.GameState == GameState.Menu && Game.MenuState == MenuState.Game);
+            Pause();
             Pad.Choose(0);
             Game.WaitUntil(() => PP.GameState == GameState.Playing);
 
             // RESTART clears the points and plays on.
             bottom.AddPoint();
-            Pad.Press(Button.Back);
-            Game.WaitUntil(() => PP.GameState == GameState.Menu && Game.MenuState == MenuState.Game);
+            Pause();
             Pad.Choose(1);
             Game.WaitUntil(() => PP.GameState == GameState.Playing && bottom.Lives == 0);
 
             // LEAVE hands the slider to the computer.
-            Pad.Press(Button.Back);
-            Game.WaitUntil(() => PP.GameState == GameState.Menu && Game.MenuState == MenuState.Game);
+            Pause();
             Pad.Choose(2);
             Game.WaitUntil(() => PP.GameState == GameState.Playing && bottom.IsComputer);
 
