@@ -71,7 +71,7 @@ namespace PingPong
                 batch.Begin(SpriteSortMode.BackToFront, BlendState.AlphaBlend, SamplerState.LinearClamp, DepthStencilState.Default, RasterizerState.CullNone, null, Matrix.CreateScale(PingPong.Scale));
                 // The origin is half the size, so position is the centre of the picture; with size
                 // 28 the origin is (14, 14).
-                batch.Draw(gfxlive, new Vector2(position.X, position.Y), null, new Color((int)color, (int)color, (int)color), 0.0f, new Vector2(size / 2, size / 2), Vector2.One, SpriteEffects.None, 0);
+                batch.Draw(gfxlive, new Vector2(position.X, position.Y), null, new Color(color, color, color), 0.0f, new Vector2(size / 2, size / 2), Vector2.One, SpriteEffects.None, 0);
                 batch.End();
             }
 

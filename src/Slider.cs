@@ -344,7 +344,7 @@ namespace PingPong
                 // that it uses the difficulty speed.
                 if (this.hottestball.IsNew)
                 {
-                    this.cspeed = (float)2.5;
+                    this.cspeed = 2.5f;
                 }
                 else
                 {
@@ -400,20 +400,20 @@ namespace PingPong
                         // Either stick moves the paddle. The left stick wins when both are past
                         // the 0.05 dead zone. The step grows with the fastest ball's speed ratio,
                         // so paddles keep up with fast rallies.
-                        if (Math.Abs(GamePad.GetState(index).ThumbSticks.Left.X) > (float)0.05)
-                            this.position.X += (GamePad.GetState(index).ThumbSticks.Left.X) * ((float)this.hspeed + Ball.FastestSpeedRatio * (float)0.5);
-                        else if (Math.Abs(GamePad.GetState(index).ThumbSticks.Right.X) > (float)0.05)
-                            this.position.X += (GamePad.GetState(index).ThumbSticks.Right.X) * ((float)this.hspeed + Ball.FastestSpeedRatio * (float)0.5);
+                        if (Math.Abs(GamePad.GetState(index).ThumbSticks.Left.X) > 0.05f)
+                            this.position.X += (GamePad.GetState(index).ThumbSticks.Left.X) * (this.hspeed + Ball.FastestSpeedRatio * 0.5f);
+                        else if (Math.Abs(GamePad.GetState(index).ThumbSticks.Right.X) > 0.05f)
+                            this.position.X += (GamePad.GetState(index).ThumbSticks.Right.X) * (this.hspeed + Ball.FastestSpeedRatio * 0.5f);
                         this.position.X = MathHelper.Clamp(this.position.X,
                             PingPong.Playfield.X + width / 2 + 47,
                             PingPong.Playfield.X + PingPong.Playfield.Width - width / 2 - 37);
                         this.bounds.X = (int)this.position.X - this.bounds.Width / 2;
                         break;
                     case SliderType.Bottom:
-                        if (Math.Abs(GamePad.GetState(index).ThumbSticks.Left.X) > (float)0.05)
-                            this.position.X += (GamePad.GetState(index).ThumbSticks.Left.X) * ((float)this.hspeed + Ball.FastestSpeedRatio * (float)0.5);
-                        else if (Math.Abs(GamePad.GetState(index).ThumbSticks.Right.X) > (float)0.05)
-                            this.position.X += (GamePad.GetState(index).ThumbSticks.Right.X) * ((float)this.hspeed + Ball.FastestSpeedRatio * (float)0.5);
+                        if (Math.Abs(GamePad.GetState(index).ThumbSticks.Left.X) > 0.05f)
+                            this.position.X += (GamePad.GetState(index).ThumbSticks.Left.X) * (this.hspeed + Ball.FastestSpeedRatio * 0.5f);
+                        else if (Math.Abs(GamePad.GetState(index).ThumbSticks.Right.X) > 0.05f)
+                            this.position.X += (GamePad.GetState(index).ThumbSticks.Right.X) * (this.hspeed + Ball.FastestSpeedRatio * 0.5f);
                         this.position.X = MathHelper.Clamp(this.position.X,
                             PingPong.Playfield.X + width / 2 + 47,
                             PingPong.Playfield.X + PingPong.Playfield.Width - width / 2 - 37);
@@ -422,20 +422,20 @@ namespace PingPong
                     case SliderType.Left:
                         // Stick Y points up while screen Y points down, so the value is
                         // subtracted.
-                        if (Math.Abs(GamePad.GetState(index).ThumbSticks.Left.Y) > (float)0.05)
-                            this.position.Y -= GamePad.GetState(index).ThumbSticks.Left.Y * ((float)this.hspeed + Ball.FastestSpeedRatio * (float)0.5);
-                        else if (Math.Abs(GamePad.GetState(index).ThumbSticks.Right.Y) > (float)0.05)
-                            this.position.Y -= GamePad.GetState(index).ThumbSticks.Right.Y * ((float)this.hspeed + Ball.FastestSpeedRatio * (float)0.5);
+                        if (Math.Abs(GamePad.GetState(index).ThumbSticks.Left.Y) > 0.05f)
+                            this.position.Y -= GamePad.GetState(index).ThumbSticks.Left.Y * (this.hspeed + Ball.FastestSpeedRatio * 0.5f);
+                        else if (Math.Abs(GamePad.GetState(index).ThumbSticks.Right.Y) > 0.05f)
+                            this.position.Y -= GamePad.GetState(index).ThumbSticks.Right.Y * (this.hspeed + Ball.FastestSpeedRatio * 0.5f);
                         this.position.Y = MathHelper.Clamp(this.position.Y,
                             PingPong.Playfield.Y + width / 2 + 47,
                             PingPong.Playfield.Y + PingPong.Playfield.Height - width / 2 - 37);
                         this.bounds.Y = (int)this.position.Y - this.bounds.Height / 2;
                         break;
                     case SliderType.Right:
-                        if (Math.Abs(GamePad.GetState(index).ThumbSticks.Left.Y) > (float)0.05)
-                            this.position.Y -= GamePad.GetState(index).ThumbSticks.Left.Y * ((float)this.hspeed + Ball.FastestSpeedRatio * (float)0.5);
-                        else if (Math.Abs(GamePad.GetState(index).ThumbSticks.Right.Y) > (float)0.05)
-                            this.position.Y -= GamePad.GetState(index).ThumbSticks.Right.Y * ((float)this.hspeed + Ball.FastestSpeedRatio * (float)0.5);
+                        if (Math.Abs(GamePad.GetState(index).ThumbSticks.Left.Y) > 0.05f)
+                            this.position.Y -= GamePad.GetState(index).ThumbSticks.Left.Y * (this.hspeed + Ball.FastestSpeedRatio * 0.5f);
+                        else if (Math.Abs(GamePad.GetState(index).ThumbSticks.Right.Y) > 0.05f)
+                            this.position.Y -= GamePad.GetState(index).ThumbSticks.Right.Y * (this.hspeed + Ball.FastestSpeedRatio * 0.5f);
                         this.position.Y = MathHelper.Clamp(this.position.Y,
                             PingPong.Playfield.Y + width / 2 + 47,
                             PingPong.Playfield.Y + PingPong.Playfield.Height - width / 2 - 37);
@@ -451,24 +451,24 @@ namespace PingPong
             // break, so while both triggers are held only the power meter drains.
             if (!this.computer)
             {
-                if (PingPong.Powerballs && GamePad.GetState(index).Triggers.Right > (float)0.05 && this.ppower > 0)
+                if (PingPong.Powerballs && GamePad.GetState(index).Triggers.Right > 0.05f && this.ppower > 0)
                 {
                     switch (PingPong.Difficulty)
                     {
                         case Level.Easy:
-                            this.ppower -= (float)0.015 *
+                            this.ppower -= 0.015f *
                                 GamePad.GetState(index).Triggers.Right;
                             break;
                         case Level.Medium:
-                            this.ppower -= (float)0.02 *
+                            this.ppower -= 0.02f *
                                 GamePad.GetState(index).Triggers.Right;
                             break;
                         case Level.Hard:
-                            this.ppower -= (float)0.025 *
+                            this.ppower -= 0.025f *
                                 GamePad.GetState(index).Triggers.Right;
                             break;
                         case Level.Impossible:
-                            this.ppower -= (float)0.04 *
+                            this.ppower -= 0.04f *
                                 GamePad.GetState(index).Triggers.Right;
                             break;
                     }
@@ -477,24 +477,24 @@ namespace PingPong
                     this.Loading(GamePad.GetState(index).Triggers.Right);
                     this.ispreparing = true;
                 }
-                else if (PingPong.Breakballs && GamePad.GetState(index).Triggers.Left > (float)0.05 && this.pbreak > 0)
+                else if (PingPong.Breakballs && GamePad.GetState(index).Triggers.Left > 0.05f && this.pbreak > 0)
                 {
                     switch (PingPong.Difficulty)
                     {
                         case Level.Easy:
-                            this.pbreak -= (float)0.015 *
+                            this.pbreak -= 0.015f *
                                GamePad.GetState(index).Triggers.Left;
                             break;
                         case Level.Medium:
-                            this.pbreak -= (float)0.02 *
+                            this.pbreak -= 0.02f *
                                GamePad.GetState(index).Triggers.Left;
                             break;
                         case Level.Hard:
-                            this.pbreak -= (float)0.025 *
+                            this.pbreak -= 0.025f *
                                GamePad.GetState(index).Triggers.Left;
                             break;
                         case Level.Impossible:
-                            this.pbreak -= (float)0.04 *
+                            this.pbreak -= 0.04f *
                                GamePad.GetState(index).Triggers.Left;
                             break;
                     }
@@ -557,13 +557,13 @@ namespace PingPong
                             // A human's shot needs at least 1 point left in the meter. Its
                             // strength is how far the trigger is pressed.
                             if (PingPong.Powerballs 
-                                && GamePad.GetState(index).Triggers.Right > (float)0.05 &&
+                                && GamePad.GetState(index).Triggers.Right > 0.05f &&
                                  this.ppower >= 1)
                             {
                                 ball.Powerball(this, GamePad.GetState(index).Triggers.Right);
                             }
                             if (PingPong.Breakballs 
-                                && GamePad.GetState(index).Triggers.Left > (float)0.05 &&
+                                && GamePad.GetState(index).Triggers.Left > 0.05f &&
                                  this.pbreak >= 1)
                             {
                                 ball.Breakball(this, GamePad.GetState(index).Triggers.Left);
@@ -581,7 +581,7 @@ namespace PingPong
                         }
                         else
                         {
-                            this.SetVibration((float)0.65 + ball.SpeedRatio * (float)0.35, 175);
+                            this.SetVibration(0.65f + ball.SpeedRatio * 0.35f, 175);
                         }
                         ReloadPower();
                     }
@@ -596,7 +596,7 @@ namespace PingPong
             if (!this.computer)
                 if (PingPong.GameState == GameState.Playing && this.vibrate)
                 {
-                    if (this.duration > (float)0)
+                    if (this.duration > 0)
                     {
                         this.duration -= time.ElapsedGameTime.Milliseconds;
                         GamePad.SetVibration(index, this.magnitude, this.magnitude);
@@ -769,7 +769,7 @@ namespace PingPong
             {
                 Soundbox.Play("loading", 1, power * 0.75f, 0);
                 this.tpreparing = PingPong.Gametime;
-                this.SetVibration((float)0.35 + power * (float)0.25, 50);
+                this.SetVibration(0.35f + power * 0.25f, 50);
             }
         }
 
@@ -924,10 +924,10 @@ namespace PingPong
         private Color GetColor(ref Color ccolor)
         {
             Color tcolor = Color.White;
-            tcolor.R = (byte)((float)ccolor.R * 0.1f);
-            tcolor.G = (byte)((float)ccolor.G * 0.1f);
-            tcolor.B = (byte)((float)ccolor.B * 0.1f);
-            tcolor.A = (byte)((float)ccolor.A * 0.1f);
+            tcolor.R = (byte)(ccolor.R * 0.1f);
+            tcolor.G = (byte)(ccolor.G * 0.1f);
+            tcolor.B = (byte)(ccolor.B * 0.1f);
+            tcolor.A = (byte)(ccolor.A * 0.1f);
             return tcolor;
         } 
         #endregion
@@ -980,29 +980,29 @@ namespace PingPong
             switch (level)
             {
                 case Level.Easy:
-                    this.speed = (float)0.5;
+                    this.speed = 0.5f;
                     this.ipower = 15;
-                    this.intensity = (float)0.35;
+                    this.intensity = 0.35f;
                     break;
                 case Level.Medium:
-                    this.speed = (float)0.75;
+                    this.speed = 0.75f;
                     this.ipower = 12;
-                    this.intensity = (float)0.45;
+                    this.intensity = 0.45f;
                     break;
                 case Level.Hard:
-                    this.speed = (float)1.25;
+                    this.speed = 1.25f;
                     this.ipower = 8;
-                    this.intensity = (float)0.7;
+                    this.intensity = 0.7f;
                     break;
                 case Level.Impossible:
-                    this.speed = (float)15f;
+                    this.speed = 15f;
                     this.ipower = 5;
-                    this.intensity = (float)0.9;
+                    this.intensity = 0.9f;
                     break;
                 default:
-                    this.speed = (float)0.75;
+                    this.speed = 0.75f;
                     this.ipower = 12;
-                    this.intensity = (float)0.45;
+                    this.intensity = 0.45f;
                     break;
             }
             this.SetVariance();
