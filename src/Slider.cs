@@ -251,7 +251,6 @@ namespace PingPong
             }
             this.batch.End();
             base.Draw(time);
-            base.Draw(time);
         }
 
         /// <summary>

@@ -267,7 +267,7 @@ namespace PingPong
             {
                 // True when there is no instance, so a Sound whose creation failed counts as
                 // disposed.
-                return instance == null || instance.IsDisposed || instance.IsDisposed;
+                return instance == null || instance.IsDisposed;
             }
         }
     }

@@ -140,10 +140,8 @@ namespace PingPong
             // Check if a result has returned.
             if (index != null)
             {
-                int? result = index;
-
                 // Check if player selected to reselect device.
-                if(result == 0 && result != null)
+                if(index == 0)
                 {
                     // Yes. Reselect.
                     SelectDevice();
